@@ -144,8 +144,10 @@ namespace CausticsGeneratorGUI
 				MotionBlurComboBox.SelectItem (4);
 				break;
 			case 32:
+				MotionBlurComboBox.SelectItem (5);
+				break;
 			case 64:
-				MotionBlurComboBox.SelectItem (4);
+				MotionBlurComboBox.SelectItem (6);
 				break;
 			}
 
