@@ -394,10 +394,10 @@ namespace CausticsGeneratorGUI
 		void PreviewViewModel_IsPlayingChanged (bool isPlaying)
 		{
 			PlayButton.State = isPlaying ? NSCellStateValue.On : NSCellStateValue.Off;
-			if (IsPlaying)
-				StopPlaying ();
-			else
+			if (isPlaying)
 				StartPlaying ();
+			else
+				StopPlaying ();
 		}
 
 		void PreviewAnimationTimer_Elapsed (object sender, System.Timers.ElapsedEventArgs e)
