@@ -232,7 +232,7 @@ namespace CausticsGeneratorGUI
 			previewViewModel.FrameChanged += PreviewViewModel_FrameChanged;
 			previewViewModel.FramesPerSecondChanged += (framesPerSecond) => {
 				// Interval is in milliseconds, so 25 fps gives 1000 / 25 = 40 ms per frame.
-				previewAnimationTimer.Interval = (int)(1000 / framesPerSecond);
+				previewAnimationTimer.Interval = 1000 / framesPerSecond;
 			};
 			previewViewModel.IsPlayingChanged += PreviewViewModel_IsPlayingChanged;
 
@@ -241,7 +241,7 @@ namespace CausticsGeneratorGUI
 
 			// This sets the initial interval from the current fps. The timer is only configured
 			// here and is not started.
-			previewAnimationTimer.Interval = (int)(1000 / previewViewModel.FramesPerSecond);
+			previewAnimationTimer.Interval = 1000 / previewViewModel.FramesPerSecond;
 			previewAnimationTimer.AutoReset = true;
 			previewAnimationTimer.Elapsed += PreviewAnimationTimer_Elapsed;
 
@@ -422,7 +422,7 @@ namespace CausticsGeneratorGUI
 			UpdateParametersInGUI ();
 		}
 
-		#region Contructors
+		#region Constructors
 
 		// Called when created from unmanaged code
 		public ViewController (IntPtr handle) : base (handle)
